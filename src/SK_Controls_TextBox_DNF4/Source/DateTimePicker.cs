@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Windows.Controls.Primitives;
 
 using PELBEZA.Controls.TextBox.DNF4.Converter;
+using DateTimeConverter = PELBEZA.Controls.TextBox.DNF4.Converter.DateTimeConverter;
 
 namespace PELBEZA.Controls.TextBox.DNF4
 {
