@@ -1498,6 +1498,50 @@ namespace PELBEZA.Controls.TextBox.DNF4
                     }
                     StartIndex = Block.Index + Block.Length;
                 }
+                else
+                    // Fliesskommazahl?
+                    if (Block is FloatInputBlock)
+                    {
+                        FloatInputBlock FloatBlock = (FloatInputBlock)Block;
+                        // der Wert aus dem Text, sonst der Vorgabewert (siehe ParseValuesFromText)
+                        Double? Value = (Double?)Values[Block];
+                        StringBuilder s = new StringBuilder();
+
+                        if (Value != null)
+                        {
+                            s.Append(Value.Value.ToString((FloatBlock.DecimalPlaces != null) ? "F" + FloatBlock.DecimalPlaces.Value : "G", System.Globalization.CultureInfo.CurrentCulture));
+                            if (FloatBlock.Digits != null)
+                            {
+                                // die Stellen vor dem Dezimalkomma auffüllen
+                                Int32 Separator = s.ToString().IndexOf(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+
+                                if (Separator < 0)
+                                {
+                                    Separator = s.Length;
+                                }
+                                while (Separator < FloatBlock.Digits.Value)
+                                {
+                                    s.Insert(0, '0');
+                                    Separator++;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            s.Append('_');
+                            if (FloatBlock.Digits != null)
+                            {
+                                while (s.Length < FloatBlock.Digits.Value)
+                                {
+                                    s.Insert(0, '_');
+                                }
+                            }
+                        }
+
+                        ActualTextBlocks.Add(new ActualInputBlock(ActualText.Length, s.Length, FloatBlock, Value));
+                        ActualText.Append(s.ToString());
+                        StartIndex = Block.Index + Block.Length;
+                    }
             }
 
             if (StartIndex < Mask.Length)
