@@ -87,14 +87,14 @@ namespace PELBEZA.Controls.TextBox.DNF4
             DecimalSeparator_Property = DependencyProperty.Register("DecimalSeparator", typeof (string),
                                                                     typeof (NumericTextBox),
                                                                     new FrameworkPropertyMetadata(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator));
-            ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
-            MinimumValueChangedEvent = EventManager.RegisterRoutedEvent("MinimumValueChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
-            MaximumValueChangedEvent = EventManager.RegisterRoutedEvent("MaximumValueChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
-            FixedDigitLengthChangedEvent = EventManager.RegisterRoutedEvent("FixedDigitLengthChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
-            AllowFloatValueChangedEvent = EventManager.RegisterRoutedEvent("AllowFloatValueChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
-            UpDownVisibleValueChangedEvent = EventManager.RegisterRoutedEvent("UpDownVisibleValueChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
-            DecimalPleacesChangedEvent = EventManager.RegisterRoutedEvent("DecimalPleacesChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
-            ValueUnitChangedEvent = EventManager.RegisterRoutedEvent("ValueUnitChanged", RoutingStrategy.Bubble, typeof (RoutedEventArgs), typeof (NumericTextBox));
+            ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<double?>), typeof (NumericTextBox));
+            MinimumValueChangedEvent = EventManager.RegisterRoutedEvent("MinimumValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<double?>), typeof (NumericTextBox));
+            MaximumValueChangedEvent = EventManager.RegisterRoutedEvent("MaximumValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<double?>), typeof (NumericTextBox));
+            FixedDigitLengthChangedEvent = EventManager.RegisterRoutedEvent("FixedDigitLengthChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<int?>), typeof (NumericTextBox));
+            AllowFloatValueChangedEvent = EventManager.RegisterRoutedEvent("AllowFloatValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<bool>), typeof (NumericTextBox));
+            UpDownVisibleValueChangedEvent = EventManager.RegisterRoutedEvent("UpDownVisibleValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<bool>), typeof (NumericTextBox));
+            DecimalPleacesChangedEvent = EventManager.RegisterRoutedEvent("DecimalPleacesChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<int?>), typeof (NumericTextBox));
+            ValueUnitChangedEvent = EventManager.RegisterRoutedEvent("ValueUnitChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<string>), typeof (NumericTextBox));
             DefaultStyleKeyProperty.OverrideMetadata(typeof (NumericTextBox), new FrameworkPropertyMetadata(typeof (NumericTextBox)));
         }
 
@@ -246,49 +246,49 @@ namespace PELBEZA.Controls.TextBox.DNF4
             set { SetValue(DecimalSeparator_Property, value); }
         }
 
-        public event RoutedEventHandler ValueChanged
+        public event RoutedPropertyChangedEventHandler<double?> ValueChanged
         {
             add { AddHandler(ValueChangedEvent, value); }
             remove { RemoveHandler(ValueChangedEvent, value); }
         }
 
-        public event RoutedEventHandler MinimumValueChanged 
+        public event RoutedPropertyChangedEventHandler<double?> MinimumValueChanged 
         {
             add { AddHandler(MinimumValueChangedEvent, value); }
             remove { RemoveHandler(MinimumValueChangedEvent, value); }
         }
 
-        public event RoutedEventHandler MaximumValueChanged
+        public event RoutedPropertyChangedEventHandler<double?> MaximumValueChanged
         {
             add { AddHandler(MaximumValueChangedEvent, value); }
             remove { RemoveHandler(MaximumValueChangedEvent, value); }
         }
 
-        public event RoutedEventHandler FixedDigitLengthChanged
+        public event RoutedPropertyChangedEventHandler<int?> FixedDigitLengthChanged
         {
             add { AddHandler(FixedDigitLengthChangedEvent, value); }
             remove { RemoveHandler(FixedDigitLengthChangedEvent, value); }
         }
 
-        public event RoutedEventHandler AllowFloatValueChanged
+        public event RoutedPropertyChangedEventHandler<bool> AllowFloatValueChanged
         {
             add { AddHandler(AllowFloatValueChangedEvent, value); }
             remove { RemoveHandler(AllowFloatValueChangedEvent, value); }
         }
 
-        public event RoutedEventHandler UpDownVisibleValueChanged
+        public event RoutedPropertyChangedEventHandler<bool> UpDownVisibleValueChanged
         {
             add { AddHandler(UpDownVisibleValueChangedEvent, value); }
             remove { RemoveHandler(UpDownVisibleValueChangedEvent, value); }
         }
 
-        public event RoutedEventHandler DecimalPleacesChanged
+        public event RoutedPropertyChangedEventHandler<int?> DecimalPleacesChanged
         {
             add { AddHandler(DecimalPleacesChangedEvent, value); }
             remove { RemoveHandler(DecimalPleacesChangedEvent, value); }
         }
 
-        public event RoutedEventHandler ValueUnitChanged
+        public event RoutedPropertyChangedEventHandler<string> ValueUnitChanged
         {
             add { AddHandler(ValueUnitChangedEvent, value); }
             remove { RemoveHandler(ValueUnitChangedEvent, value); }

@@ -92,7 +92,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         /// <summary>
         ///   Das ausgeworfene Event wenn die Eigenschaft <see cref="ValueMaskTextBox.Mask"/> geändert wurde
         /// </summary>
-        public event RoutedEventHandler MaskChanged
+        public event RoutedPropertyChangedEventHandler<String> MaskChanged
         {
             add { AddHandler(MaskChangedEvent, value); }
             remove { RemoveHandler(MaskChangedEvent, value); }
@@ -100,7 +100,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         /// <summary>
         ///   Das ausgeworfene Event wenn die Eigenschaft <see cref="ValueMaskTextBox.Text"/> geändert wurde
         /// </summary>
-        public event RoutedEventHandler TextChanged
+        public event RoutedPropertyChangedEventHandler<String> TextChanged
         {
             add { AddHandler(TextChangedEvent, value); }
             remove { RemoveHandler(TextChangedEvent, value); }
@@ -312,12 +312,12 @@ namespace PELBEZA.Controls.TextBox.DNF4
             ValueMaskTextBox.MaskChangedEvent = EventManager.RegisterRoutedEvent(
                     "MaskChanged",
                     RoutingStrategy.Bubble,
-                    typeof(RoutedEventArgs),
+                    typeof(RoutedPropertyChangedEventHandler<String>),
                     typeof(ValueMaskTextBox));
             ValueMaskTextBox.TextChangedEvent = EventManager.RegisterRoutedEvent(
                     "TextChanged",
                     RoutingStrategy.Bubble,
-                    typeof(RoutedEventArgs),
+                    typeof(RoutedPropertyChangedEventHandler<String>),
                     typeof(ValueMaskTextBox));
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ValueMaskTextBox),
                 new FrameworkPropertyMetadata(typeof(ValueMaskTextBox)));
