@@ -136,7 +136,7 @@ namespace PELBEZA.Controls.TextBox.DNF4.Converter
                     Match lMatch;
 
                     NumberFormatInfo lCurInfo = (NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
-                    lCurInfo.CurrencyDecimalSeparator = (pNumTextBox.DecimalSeparator);
+                    lCurInfo.NumberDecimalSeparator = (pNumTextBox.DecimalSeparator);
 
                     lMatch = Regex.Match(lString, lRegExTemplate, RegexOptions.IgnorePatternWhitespace);
                     if (lMatch.Success)
