@@ -45,8 +45,14 @@ namespace PELBEZA.Controls.TextBox.DNF4.Converter
             {
                 string str = (string)value;
                 
+                string formatStr = "dd.MM.yyyy HH:mm:ss";
+
+                if (Source != null)
+                    formatStr = Source.FormatString;
+
                 DateTime dateTime;
-                if (DateTime.TryParse(str, out dateTime))
+                if (DateTime.TryParseExact(str, formatStr, CultureInfo.CurrentCulture, DateTimeStyles.None, out dateTime) ||
+                    DateTime.TryParse(str, out dateTime))
                 {
                     return new DateTime?(dateTime);
                 }

@@ -47,13 +47,15 @@ namespace PELBEZA.Controls.TextBox.DNF4
         {
             get
             {
-                if (pButton_OpenCalender.Visibility != Visibility.Visible)
-                    return false;
-
-                return true;
+                return this.pShowDropDown;
             }
             set
             {
+                this.pShowDropDown = value;
+
+                if (pButton_OpenCalender == null)
+                    return;
+
                 if (value)
                     pButton_OpenCalender.Visibility = Visibility.Visible;
                 else
@@ -171,6 +173,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
             this.pButton_OpenCalender = (Button)this.GetTemplateChild(DateTimePicker.Element_Button);
             this.pButton_OpenCalender.Click += new RoutedEventHandler(pButton_OpenCalender_Click);
+            this.ShowDropDown = this.pShowDropDown;
         }
 
         public override string ToString()
@@ -183,6 +186,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
         #region Members
         private Button pButton_OpenCalender;
+        private bool pShowDropDown = true;
         private Popup pPopup;
         private System.Windows.Controls.TextBox pTextBox_Input;
         #endregion
@@ -219,8 +223,9 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
                 if (this.Value != null)
                 {
-                    tDateTimePickerPopupContent.TimeValue = (DateTime)Value;
-                    tDateTimePickerPopupContent.DateValue = (DateTime)Value;
+                    DateTime tValue = (DateTime)Value;
+                    tDateTimePickerPopupContent.TimeValue = tValue;
+                    tDateTimePickerPopupContent.DateValue = tValue;
                 }
             }
 

@@ -150,13 +150,13 @@ namespace PELBEZA.Controls.TextBox.DNF4
             pCalendar = (Calendar)this.GetTemplateChild(Element_Calender);
 
             RefreshCalendarDisplay();
-            pCalendar.SelectedDatesChanged += pCalendar_SelectedDatesChanged;
             System.Windows.Data.Binding lDateBinding = new System.Windows.Data.Binding();
             lDateBinding.Source = this;
             lDateBinding.Path = new PropertyPath("DateValue");
             lDateBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
 
             pCalendar.SetBinding(Calendar.SelectedDateProperty, lDateBinding);
+            pCalendar.SelectedDatesChanged += pCalendar_SelectedDatesChanged;
 
         }
 
