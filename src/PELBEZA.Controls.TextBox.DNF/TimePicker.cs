@@ -391,8 +391,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
             if (TextBox_Input.SelectionStart >= 0 && TextBox_Input.SelectionStart <= 2)
             {
-                string str_value = TextBox_Input.Text.Substring(0, 2);
-                int int_value = Convert.ToInt32(str_value);
+                int int_value = SelectedTime.Value.Hour;
 
                 int_value++;
 
@@ -413,8 +412,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
             }
             else if (TextBox_Input.SelectionStart >= 3 && TextBox_Input.SelectionStart <= 5)
             {
-                string str_value = TextBox_Input.Text.Substring(3, 2);
-                int int_value = Convert.ToInt32(str_value);
+                int int_value = SelectedTime.Value.Minute;
 
                 int_value++;
 
@@ -435,8 +433,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
             }
             else if (TextBox_Input.SelectionStart >= 6)
             {
-                string str_value = TextBox_Input.Text.Substring(6, 2);
-                int int_value = Convert.ToInt32(str_value);
+                int int_value = SelectedTime.Value.Second;
 
                 int_value++;
 
@@ -481,8 +478,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
             if (TextBox_Input.SelectionStart >= 0 && TextBox_Input.SelectionStart <= 2)
             {
-                string str_value = TextBox_Input.Text.Substring(0, 2);
-                int int_value = Convert.ToInt32(str_value);
+                int int_value = SelectedTime.Value.Hour;
 
                 int_value--;
 
@@ -503,8 +499,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
             }
             else if (TextBox_Input.SelectionStart >= 3 && TextBox_Input.SelectionStart <= 5)
             {
-                string str_value = TextBox_Input.Text.Substring(3, 2);
-                int int_value = Convert.ToInt32(str_value);
+                int int_value = SelectedTime.Value.Minute;
 
                 int_value--;
 
@@ -525,8 +520,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
             }
             else if (TextBox_Input.SelectionStart >= 6)
             {
-                string str_value = TextBox_Input.Text.Substring(6, 2);
-                int int_value = Convert.ToInt32(str_value);
+                int int_value = SelectedTime.Value.Second;
 
                 int_value--;
 
