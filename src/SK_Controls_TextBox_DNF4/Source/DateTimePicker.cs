@@ -88,6 +88,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         public DateTimePicker()
             : base()
         {
+            this.SetCurrentValue(ValueProperty, DateTime.Now);
             this.Initialize();
         }
 
@@ -171,7 +172,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
             tDoubleBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
             this.pTextBox_Input.SetBinding(System.Windows.Controls.TextBox.TextProperty, tDoubleBinding);
 
-            this.pButton_OpenCalender = (Button)this.GetTemplateChild(DateTimePicker.Element_Button);
+            this.pButton_OpenCalender = (ButtonBase)this.GetTemplateChild(DateTimePicker.Element_Button);
             this.pButton_OpenCalender.Click += new RoutedEventHandler(pButton_OpenCalender_Click);
             this.ShowDropDown = this.pShowDropDown;
         }
@@ -185,7 +186,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         }
 
         #region Members
-        private Button pButton_OpenCalender;
+        private ButtonBase pButton_OpenCalender;
         private bool pShowDropDown = true;
         private Popup pPopup;
         private System.Windows.Controls.TextBox pTextBox_Input;
