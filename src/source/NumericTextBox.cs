@@ -86,7 +86,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                                                              new FrameworkPropertyMetadata(String.Empty, OnValueUnitPropertyChanged));
             DecimalSeparator_Property = DependencyProperty.Register("DecimalSeparator", typeof (string),
                                                                     typeof (NumericTextBox),
-                                                                    new FrameworkPropertyMetadata(CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator));
+                                                                    new FrameworkPropertyMetadata(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator));
             ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<double?>), typeof (NumericTextBox));
             MinimumValueChangedEvent = EventManager.RegisterRoutedEvent("MinimumValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<double?>), typeof (NumericTextBox));
             MaximumValueChangedEvent = EventManager.RegisterRoutedEvent("MaximumValueChanged", RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<double?>), typeof (NumericTextBox));

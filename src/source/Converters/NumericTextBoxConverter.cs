@@ -55,9 +55,9 @@ namespace PELBEZA.Controls.TextBox.DNF4.Converter
                         lSb.AppendFormat("{0}", lInt);
                         if (pNumTextBox.FixedDigitLength != null)
                         {
-                            while (lSb.Length < pNumTextBox.FixedDigitLength.Value)
+                            while (lSb.Length < pNumTextBox.FixedDigitLength.Value + ((lInt < 0) ? 1 : 0))
                             {
-                                lSb.Insert(0, '0');
+                                lSb.Insert((lInt < 0) ? 1 : 0, '0');
                             }
                         }
                     }
@@ -131,8 +131,8 @@ namespace PELBEZA.Controls.TextBox.DNF4.Converter
                 if (parameter is NumericTextBox)
                 {
                     NumericTextBox pNumTextBox = (NumericTextBox)parameter;
-                    //Only 0-9 split by the decimal separator
-                    string lRegExTemplate = "[0-9]+" + "\\" + pNumTextBox.DecimalSeparator + "?" + "[0-9]*";
+                    //An optional minus sign, then only 0-9 split by the decimal separator
+                    string lRegExTemplate = "-?[0-9]+" + "\\" + pNumTextBox.DecimalSeparator + "?" + "[0-9]*";
                     Match lMatch;
 
                     NumberFormatInfo lCurInfo = (NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
