@@ -499,6 +499,11 @@ namespace PELBEZA.Controls.TextBox.DNF4
                     }
                 }
 
+                if (IsValid == false)
+                {
+                    Block.Value = BoxValue;
+                }
+
                 if ((IsValid == false) &&
                     (Mask.IsEnabledFixedLength == false) &&
                     (BoxValue != null))
@@ -1311,7 +1316,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         {
             MaskBlocks.Clear();
 
-            IFormatProvider provider = System.Globalization.CultureInfo.GetCultureInfo("de-DE").NumberFormat;
+            IFormatProvider provider = System.Globalization.CultureInfo.InvariantCulture.NumberFormat;
             MatchCollection Matches = Regex.Matches(Mask, ValueMaskTextBox.Expression_InputBlock);
 
             foreach (Match m in Matches)
@@ -1454,7 +1459,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                         {
                             while (s.Length < IntegerBlock.FixedLength.Value)
                             {
-                                s.Insert(0, '0');
+                                s.Insert((s[0] == '-') ? 1 : 0, '0');
                             }
                         }
 
@@ -1472,7 +1477,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                             {
                                 while (s.Length < IntegerBlock.FixedLength.Value)
                                 {
-                                    s.Insert(0, '0');
+                                    s.Insert((s[0] == '-') ? 1 : 0, '0');
                                 }
                             }
 
@@ -1521,7 +1526,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                                 }
                                 while (Separator < FloatBlock.Digits.Value)
                                 {
-                                    s.Insert(0, '0');
+                                    s.Insert((s[0] == '-') ? 1 : 0, '0');
                                     Separator++;
                                 }
                             }
