@@ -310,7 +310,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                 Mode = BindingMode.TwoWay,
                 Converter = new Converter.NumericTextBoxConverter(),
                 ConverterParameter = this,
-                Path = new PropertyPath("Value", new object[0]),
+                Path = new PropertyPath("Value"),
                 Source = this
             };
 
@@ -444,8 +444,8 @@ namespace PELBEZA.Controls.TextBox.DNF4
                 if (e.Data.GetDataPresent(DataFormats.StringFormat))
                 {
                     var data = (string)e.Data.GetData(DataFormats.StringFormat);
-                    double feuerwehr_zahl;
-                    if ( double.TryParse(data, out feuerwehr_zahl))
+                    double number;
+                    if ( double.TryParse(data, out number))
                     {
                         e.Effects = DragDropEffects.Copy | DragDropEffects.Move;
                         e.Handled = true;
@@ -469,11 +469,11 @@ namespace PELBEZA.Controls.TextBox.DNF4
                 {
                     var data = (string)e.Data.GetData(DataFormats.StringFormat);
 
-                    double feuerwehr_zahl;
-                    if (double.TryParse(data, out feuerwehr_zahl))
+                    double number;
+                    if (double.TryParse(data, out number))
                     {
 
-                        Value = feuerwehr_zahl;
+                        Value = number;
                         e.Handled = true;
                     }
 

@@ -136,15 +136,12 @@ namespace PELBEZA.Controls.TextBox.DNF4.Converter
                     Match lMatch;
 
                     NumberFormatInfo lCurInfo = (NumberFormatInfo)System.Globalization.CultureInfo.CurrentCulture.NumberFormat.Clone();
-                    lCurInfo.NumberDecimalSeparator = (pNumTextBox.DecimalSeparator);
+                    lCurInfo.NumberDecimalSeparator = pNumTextBox.DecimalSeparator;
 
                     lMatch = Regex.Match(lString, lRegExTemplate, RegexOptions.IgnorePatternWhitespace);
                     if (lMatch.Success)
                     {
-                        double lNew;
-
-                        lNew = System.Convert.ToDouble(lMatch.Value, lCurInfo);
-                        return lNew;
+                        return System.Convert.ToDouble(lMatch.Value, lCurInfo);
                     }
                 }
             }
