@@ -291,7 +291,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
             : base()
         {
             this.InputBox = null;
-            this.Loaded += new RoutedEventHandler(this.MaskedTextBox_Loaded);
+            this.Loaded += new RoutedEventHandler(this.ValueMaskTextBox_Loaded);
         }
 
         /// <summary>
@@ -574,8 +574,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                 }
                 // Texteingabe beenden...
                 else
-                    if ((e.Key == System.Windows.Input.Key.Return) ||
-                        (e.Key == System.Windows.Input.Key.Return))
+                    if (e.Key == System.Windows.Input.Key.Return)
                     {
                         this.OnInputBlockChanged(this.pSelectedInputBlock, this.pSelectedInputBlock);
                         this.OnEnterInputs();
@@ -655,7 +654,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         }
         private static String KeyToString(System.Windows.Input.Key k)
         {
-            String KeyValue = '_'.ToString();
+            String KeyValue = EmptyChar.ToString();
 
             switch (k)
             {
@@ -740,7 +739,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         }
         private static Boolean IsEmpty(String s)
         {
-            return (String.IsNullOrEmpty(s.Trim('_')));
+            return (String.IsNullOrEmpty(s.Trim(EmptyChar)));
         }
         private Boolean IsSelectedValid()
         {
@@ -932,10 +931,10 @@ namespace PELBEZA.Controls.TextBox.DNF4
                                 StringBuilder s = new StringBuilder();
 
                                 s.Append(KeyToString(e.Key));
-                                s.Append(NewBlockValue.Trim('_'));
+                                s.Append(NewBlockValue.Trim(EmptyChar));
                                 while (s.Length < Mask.FixedLength.Value)
                                 {
-                                    s.Append('_');
+                                    s.Append(EmptyChar);
                                 }
                                 try
                                 {
@@ -968,7 +967,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                         }
                     }
                     NewBlockValue = this.InputBox.Text.Substring(Block.Index, Block.Length);
-                    NewBlockValue = NewBlockValue.Trim('_');
+                    NewBlockValue = NewBlockValue.Trim(EmptyChar);
                     if ((NewBlockValue.Length > 0) &&
                         (NewBlockValue[0] == '+'))
                     {
@@ -1026,7 +1025,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                             StringBuilder s = new StringBuilder();
 
                             s.Append(KeyToString(e.Key));
-                            s.Append(NewBlockValue.Trim('_'));
+                            s.Append(NewBlockValue.Trim(EmptyChar));
                             try
                             {
                                 this.BeginLockInputBoxSelectionChanged();
@@ -1049,7 +1048,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                     // den Cursor setzen und die Ziffer überschreiben
                     // wenn an der aktuellen Cursorposition ein Unterstrichzeichen steht
                     this.InputBox.SelectionLength = 1;
-                    if (this.InputBox.SelectedText.Equals('_'.ToString()))
+                    if (this.InputBox.SelectedText.Equals(EmptyChar.ToString()))
                     {
                         IsUnderscore = true;
                     }
@@ -1078,7 +1077,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                     }
                 }
                 NewBlockValue = this.InputBox.Text.Substring(Block.Index, Block.Length);
-                NewBlockValue = NewBlockValue.Trim('_');
+                NewBlockValue = NewBlockValue.Trim(EmptyChar);
                 if ((NewBlockValue.Length > 0) &&
                     (NewBlockValue[0] == '+'))
                 {
@@ -1125,7 +1124,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                     {
                         this.InputBox.SelectionStart = this.InputBox.SelectionStart - 1;
                         this.InputBox.SelectionLength = 1;
-                        this.InputBox.SelectedText = '_'.ToString();
+                        this.InputBox.SelectedText = EmptyChar.ToString();
                         this.InputBox.SelectionLength = 0;
                     }
                     else
@@ -1137,7 +1136,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
                         if (Block.Length <= 0)
                         {
-                            this.InputBox.SelectedText = '_'.ToString();
+                            this.InputBox.SelectedText = EmptyChar.ToString();
                             this.SetBlockPosition(Block, 1);
                         }
                         this.InputBox.SelectionLength = 0;
@@ -1150,18 +1149,18 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
                 String Text = this.InputBox.Text.Substring(Block.Index, Block.Length);
 
-                Text = Text.Trim('_');
+                Text = Text.Trim(EmptyChar);
 
                 if (Mask.IsEnabledFixedLength)
                 {
-                    if (Text.IndexOf('_') >= 0)
+                    if (Text.IndexOf(EmptyChar) >= 0)
                     {
-                        StringBuilder s = new StringBuilder(Text.Replace('_'.ToString(), ""));
+                        StringBuilder s = new StringBuilder(Text.Replace(EmptyChar.ToString(), ""));
 
                         SelectionStart = this.InputBox.SelectionStart;
                         while (s.Length < Mask.FixedLength.Value)
                         {
-                            s.Append('_');
+                            s.Append(EmptyChar);
                         }
 
                         try
@@ -1178,7 +1177,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                             this.EndLockInputBoxSelectionChanged();
                         }
 
-                        Text = Text.Replace('_'.ToString(), "");
+                        Text = Text.Replace(EmptyChar.ToString(), "");
                     }
                 }
 
@@ -1225,7 +1224,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                     if (Mask.IsEnabledFixedLength)
                     {
                         this.InputBox.SelectionLength = 1;
-                        this.InputBox.SelectedText = '_'.ToString();
+                        this.InputBox.SelectedText = EmptyChar.ToString();
                         this.InputBox.SelectionLength = 0;
                     }
                     else
@@ -1236,7 +1235,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
                         if (Block.Length <= 0)
                         {
-                            this.InputBox.SelectedText = '_'.ToString();
+                            this.InputBox.SelectedText = EmptyChar.ToString();
                             this.SetBlockPosition(Block, 1);
                         }
                         this.InputBox.SelectionLength = 0;
@@ -1249,7 +1248,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
                 String NewBlockValue = this.InputBox.Text.Substring(Block.Index, Block.Length);
 
-                NewBlockValue = NewBlockValue.Trim('_');
+                NewBlockValue = NewBlockValue.Trim(EmptyChar);
 
                 if ((NewBlockValue.Length > 0) &&
                     (NewBlockValue[0] == '+'))
@@ -1284,11 +1283,10 @@ namespace PELBEZA.Controls.TextBox.DNF4
         }
         private void SetBlockPosition(ActualInputBlock block, Int32 length)
         {
-            int Pos, SpanLength;
+            int Pos;
 
             Int32 addToLength = length - block.Length;
 
-            SpanLength = block.Length;
             Pos = this.pActualTextBlocks.IndexOf(block);
             // den aktuellen Block setzen
             block.SetPosition(block.Index, length);
@@ -1300,7 +1298,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                 NextBlock.SetPosition((NextBlock.Index + addToLength), NextBlock.Length);
             }
         }
-        private void MaskedTextBox_Loaded(object sender, RoutedEventArgs e)
+        private void ValueMaskTextBox_Loaded(object sender, RoutedEventArgs e)
         {
             if (System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator.Equals(","))
             {
@@ -1463,7 +1461,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
                             }
                         }
 
-                        ActualTextBlocks.Add(new ActualInputBlock(ActualText.Length, s.Length, IntegerBlock, (Int32?)Values[Block]));
+                        ActualTextBlocks.Add(new ActualInputBlock(ActualText.Length, s.Length, IntegerBlock, Values[Block]));
                         ActualText.Append(s.ToString());
                     }
                     else
@@ -1481,23 +1479,23 @@ namespace PELBEZA.Controls.TextBox.DNF4
                                 }
                             }
 
-                            ActualTextBlocks.Add(new ActualInputBlock(ActualText.Length, s.Length, IntegerBlock, (Int32?)IntegerBlock.DefaultValue.Value));
+                            ActualTextBlocks.Add(new ActualInputBlock(ActualText.Length, s.Length, IntegerBlock, IntegerBlock.DefaultValue));
                             ActualText.Append(s.ToString());
                         }
                         else
                         {
                             StringBuilder s = new StringBuilder();
 
-                            s.Append('_');
+                            s.Append(EmptyChar);
                             if (IntegerBlock.FixedLength != null)
                             {
                                 while (s.Length < IntegerBlock.FixedLength.Value)
                                 {
-                                    s.Insert(0, '_');
+                                    s.Insert(0, EmptyChar);
                                 }
                             }
 
-                            ActualTextBlocks.Add(new ActualInputBlock(ActualText.Length, s.Length, IntegerBlock, (Int32?)null));
+                            ActualTextBlocks.Add(new ActualInputBlock(ActualText.Length, s.Length, IntegerBlock, null));
                             ActualText.Append(s.ToString());
                         }
                     }
@@ -1533,12 +1531,12 @@ namespace PELBEZA.Controls.TextBox.DNF4
                         }
                         else
                         {
-                            s.Append('_');
+                            s.Append(EmptyChar);
                             if (FloatBlock.Digits != null)
                             {
                                 while (s.Length < FloatBlock.Digits.Value)
                                 {
-                                    s.Insert(0, '_');
+                                    s.Insert(0, EmptyChar);
                                 }
                             }
                         }
@@ -1574,14 +1572,14 @@ namespace PELBEZA.Controls.TextBox.DNF4
                         {
                             if (NewValue < Block.Minimum.Value)
                             {
-                                NewValue = (Int32)Block.Minimum.Value;
+                                NewValue = Block.Minimum.Value;
                             }
                         }
                         if (Block.Maximum != null)
                         {
                             if (NewValue > Block.Maximum.Value)
                             {
-                                NewValue = (Int32)Block.Maximum.Value;
+                                NewValue = Block.Maximum.Value;
                             }
                         }
 
