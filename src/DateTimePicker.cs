@@ -97,13 +97,6 @@ namespace PELBEZA.Controls.TextBox.DNF4
         /// </summary>
         private static void OnValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            try
-            {                              
-                DateTimePicker tDateTimePicker = (DateTimePicker)d;
-            }
-            catch (Exception)
-            {
-            }
         }
 
         /// <summary>
@@ -165,12 +158,12 @@ namespace PELBEZA.Controls.TextBox.DNF4
             this.pTextBox_Input.IsReadOnlyCaretVisible = false;
             this.pTextBox_Input.IsHitTestVisible = true;
 
-            System.Windows.Data.Binding tDoubleBinding = new System.Windows.Data.Binding();
-            tDoubleBinding.Source = this;
-            tDoubleBinding.Path = new PropertyPath("Value");
-            tDoubleBinding.Converter = dtConv;
-            tDoubleBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
-            this.pTextBox_Input.SetBinding(System.Windows.Controls.TextBox.TextProperty, tDoubleBinding);
+            System.Windows.Data.Binding tValueBinding = new System.Windows.Data.Binding();
+            tValueBinding.Source = this;
+            tValueBinding.Path = new PropertyPath("Value");
+            tValueBinding.Converter = dtConv;
+            tValueBinding.Mode = System.Windows.Data.BindingMode.TwoWay;
+            this.pTextBox_Input.SetBinding(System.Windows.Controls.TextBox.TextProperty, tValueBinding);
 
             this.pButton_OpenCalender = (ButtonBase)this.GetTemplateChild(DateTimePicker.Element_Button);
             this.pButton_OpenCalender.Click += new RoutedEventHandler(pButton_OpenCalender_Click);

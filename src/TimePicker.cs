@@ -156,8 +156,6 @@ namespace PELBEZA.Controls.TextBox.DNF4
         }
         private static object OnCoerceMaximumTime(DependencyObject d, object value)
         {
-            TimePicker timePicker = (TimePicker)d;
-
             return (DateTime?)value;
         }
         private static bool OnMaximumTimeValidate(object value)
@@ -219,8 +217,6 @@ namespace PELBEZA.Controls.TextBox.DNF4
         }
         private static object OnCoerceMinimumTime(DependencyObject d, object value)
         {
-            TimePicker timePicker = (TimePicker)d;
-
             return (DateTime?)value;
         }
         private static bool OnMinimumTimeValidate(object value)
