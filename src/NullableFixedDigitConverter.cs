@@ -14,7 +14,7 @@ namespace PELBEZA.Controls.TextBox.DNF4
         public object Convert(object value, Type targetType, object parameter,
             CultureInfo culture)
         {
-            ushort lngDigitCount = DefaultDigitCount;
+            ushort digitCount = DefaultDigitCount;
 
             #region Parameter Check
             if (value == null)
@@ -25,10 +25,10 @@ namespace PELBEZA.Controls.TextBox.DNF4
 
             if (parameter != null)
             {
-                lngDigitCount = System.Convert.ToUInt16(parameter);
+                digitCount = System.Convert.ToUInt16(parameter);
             }
 
-            return string.Format("{0:D" + lngDigitCount + "}", value);
+            return string.Format("{0:D" + digitCount + "}", value);
             
         }
 

@@ -21,22 +21,22 @@ namespace PELBEZA.Controls.TextBox.DNF4.Converter
         {
             DateTime? dateTime = default(DateTime?);
 
-            string devalue = string.Empty;
+            string displayText = string.Empty;
 
             string formatStr = "dd.MM.yyyy HH:mm:ss";
 
             if (value is DateTime?)
                 dateTime = (DateTime?)value;
             else if (value is DateTime)
-                dateTime = new DateTime?((DateTime)value);
+                dateTime = (DateTime)value;
 
             if (Source != null)
                 formatStr = Source.FormatString;
             
             if (dateTime.HasValue)
-                devalue = dateTime.Value.ToString(formatStr);
+                displayText = dateTime.Value.ToString(formatStr);
 
-            return devalue;
+            return displayText;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -54,7 +54,7 @@ namespace PELBEZA.Controls.TextBox.DNF4.Converter
                 if (DateTime.TryParseExact(str, formatStr, CultureInfo.CurrentCulture, DateTimeStyles.None, out dateTime) ||
                     DateTime.TryParse(str, out dateTime))
                 {
-                    return new DateTime?(dateTime);
+                    return dateTime;
                 }
             }
 
